@@ -31,6 +31,8 @@ namespace WiiLoadClient {
                 Console.WriteLine(string.Format("Read up to {0}", ms.Length));
             }
             Console.WriteLine("Disconnected from {0}", remoteIpEndPoint.Address);
+            handler.Close();
+            listener.Close();
 
             FileStream fs = new FileStream("c:\\datareceived.bin", FileMode.Append);
             fs.Write(ms.GetBuffer(), 0, Convert.ToInt32(ms.Length));
